@@ -35,10 +35,10 @@ namespace MotionCamViewerToy
         public cameraView(int x, int y, string ip,int portadd,int maxframes,int Width,int Height,uint avi_codec, uint avi_fps, int avi_width, int avi_height)
         {
             cam = new Receiver(ip, portadd,maxframes);
-            cam.OnCaptureBegin += new Receiver.EventHandler(this.cam_OnCaptureStart);
-            cam.OnFrameReceived += new Receiver.EventHandler(this.cam_OnPicRcvd);
-            cam.OnFrameError += new Receiver.EventHandler(this.cam_OnPicError);
-            cam.OnCaptureEnd += new Receiver.EventHandler(this.cam_OnCaptureEnd);
+            cam.OnCaptureBegin += OnUiThread(this.cam_OnCaptureStart);
+            cam.OnFrameReceived += OnUiThread(this.cam_OnPicRcvd);
+            cam.OnFrameError += OnUiThread(this.cam_OnPicError);
+            cam.OnCaptureEnd += OnUiThread(this.cam_OnCaptureEnd);
 
             this.Picture.Location = new System.Drawing.Point(x, y);
             this.Picture.Name = "pictureBox1";
@@ -56,6 +56,19 @@ namespace MotionCamViewerToy
             this.avifps = avi_fps;
             this.aviwidth = avi_width;
             this.aviheight = avi_height;
+        }
+
+        /// <summary>
+        /// Receiver raises its events on a thread-pool thread; the handlers touch the PictureBox and
+        /// the form, so they run on the UI thread once the window exists.
+        /// </summary>
+        private Receiver.EventHandler OnUiThread(Receiver.EventHandler handler)
+        {
+            return delegate(ReceiverEventArgs myMEA)
+            {
+                if (this.Picture.InvokeRequired) this.Picture.BeginInvoke(handler, myMEA);
+                else handler(myMEA);
+            };
         }
 
         /// <summary>

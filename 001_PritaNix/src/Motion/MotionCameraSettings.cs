@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace PritaNix.Motion
 {
@@ -234,16 +238,43 @@ namespace PritaNix.Motion
 		public string VideoPipe { get { return video_pipe; } set { video_pipe = value; setOption(video_pipe, "video_pipe"); } }
 		public string MotionVideoPipe { get { return motion_video_pipe; } set { motion_video_pipe = value; setOption(motion_video_pipe, "motion_video_pipe"); } }
 
+		/// <summary>
+		/// Reads the settings that SaveSettingsToFile wrote for this camera into this instance,
+		/// keeping its http and sending nothing.
+		/// </summary>
 		public void LoadSettingsFromFile()
 		{
+			MemberInfo[] members = FormatterServices.GetSerializableMembers(typeof(MotionCameraSettings));
+			using (FileStream file = File.OpenRead(SettingsFile()))
+			{
+				object saved = new BinaryFormatter().Deserialize(file);
+				FormatterServices.PopulateObjectMembers(this, members, FormatterServices.GetObjectData(saved, members));
+			}
 		}
 
 		public void SaveSettingsToFile()
 		{
+			using (FileStream file = File.Create(SettingsFile()))
+			{
+				new BinaryFormatter().Serialize(file, this);
+			}
 		}
 
+		/// <summary>
+		/// Asks the service to keep its current settings.
+		/// </summary>
 		public void SaveSettings()
 		{
+			http.SaveConfig();
+		}
+
+		/// <summary>
+		/// One file per camera in the program's folder, named from the address with dots removed,
+		/// the port and the camera, e.g. 127001_8080_1.settings.
+		/// </summary>
+		private string SettingsFile()
+		{
+			return Path.Combine(System.Windows.Forms.Application.StartupPath, http.host.Replace(".", "") + "_" + http.port + "_" + http.camera + ".settings");
 		}
 
 		/// <summary>

@@ -68,6 +68,7 @@ namespace PritaNix.Motion
         {
             _ipAddress = ipaddress;
             _ipPort = portaddress;
+            _maxGoodFrames = maxFrames;
 
         }
 
@@ -199,6 +200,7 @@ namespace PritaNix.Motion
                 if (endboundary > -1)
                 {
                     frameCount++;
+                    _lastFrame = DateTime.Now;
                     // The frame is every byte before the boundary. This relies on the buffer
                     // starting right after the previous header.
                     byte[] frameBuffer = new byte[beginboundary];

@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using PritaNix.Motion;
+using Xunit;
+
+namespace Tests
+{
+	public class XmlReadersTests
+	{
+		[Fact]
+		public void EventsAndStatsAreReadIntoTheirFieldsAndABadNumberIsMinValue()
+		{
+			string events = "<events>"
+				+ "<event><camera>1</camera><file>a.jpg</file><frame>7</frame><type>2</type><textleft>Cam</textleft><timestamp>20240101</timestamp></event>\n"
+				+ "<event><camera>x</camera><file>b.jpg</file><frame>8</frame><type>1</type><textleft>Door</textleft><timestamp>20240102</timestamp></event>"
+				+ "</events>";
+			List<MotionEvent> read = new List<MotionEvent>();
+			foreach (MotionEvent e in new XmlEvents(events)) read.Add(e);
+			Assert.Equal(2, read.Count);
+			Assert.Equal(new object[] { 1, "a.jpg", 7, 2, "Cam", "20240101" },
+				new object[] { read[0].Camera, read[0].Filename, read[0].Frame, read[0].Type, read[0].TextLeft, read[0].TimeStamp });
+			Assert.Equal(int.MinValue, read[1].Camera);
+			Assert.Equal("Door, 20240102", read[1].ToString());
+
+			// Each entry is read as totals, interval, camera.
+			string stats = "<stats><stat><totals>15</totals><interval>60</interval><camera>2</camera></stat>"
+				+ "<stat><totals>many</totals><interval>30</interval><camera>3</camera></stat></stats>";
+			List<MotionStats> counted = new List<MotionStats>();
+			foreach (MotionStats s in new XmlStats(stats)) counted.Add(s);
+			Assert.Equal(2, counted.Count);
+			Assert.Equal(new[] { 2, 60, 15 }, new[] { counted[0].Camera, counted[0].Interval, counted[0].Totals });
+			Assert.Equal(int.MinValue, counted[1].Totals);
+			Assert.Equal(3, counted[1].Camera);
+		}
+	}
+}
