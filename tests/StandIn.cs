@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using PritaNix.Motion;
 using Xunit;
@@ -7,23 +10,32 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The stand-in camera server, run once in this process: two cameras, streaming on 18081 and
-	/// 18082; and a second one that asks for a user and password.
+	/// The stand-in camera server, run as its own process (libgdiplus draws text on one thread at a
+	/// time only): two cameras, streaming on 18081 and 18082; and a second one that asks for a user
+	/// and password.
 	/// </summary>
 	static class StandIn
 	{
-		public const int ControlPort = 18080;	// as App.config says
-		public const int SecuredPort = 18090;
-		public const int Wait = 20000;			// the longest any test waits for the server, in ms
+		public static readonly int ControlPort = 18080;	// as App.config says
+		public static readonly int SecuredPort = 18090;
+		public const int Wait = 20000;					// the longest any test waits for the server, in ms
 
-		static readonly MotionServer.Server cameras = Start(ControlPort, null);
-		static readonly MotionServer.Server secured = Start(SecuredPort, "viewer");
-
-		static MotionServer.Server Start(int port, string user)
+		static StandIn()
 		{
-			MotionServer.Server server = new MotionServer.Server(port, 2, user, "secret");
-			server.Start();
-			return server;
+			Start(ControlPort, "");
+			Start(SecuredPort, " viewer secret");
+		}
+
+		static void Start(int port, string credentials)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionServer.exe") + " " + port + " 2" + credentials);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			Process server = Process.Start(start);
+			server.StandardOutput.ReadLine();	// it says so once it listens
+			EventHandler stop = delegate { if (!server.HasExited) server.Kill(); };
+			AppDomain.CurrentDomain.DomainUnload += stop;
+			AppDomain.CurrentDomain.ProcessExit += stop;
 		}
 
 		public static MotionHttp Http(int port, string camera, string user, string password)

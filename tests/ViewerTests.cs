@@ -13,13 +13,14 @@ namespace Tests
 		[Fact]
 		public void StartFindsEachCameraAndMakesTheFirstPrimary()
 		{
+			int firstPort = StandIn.ControlPort + 1;	// starts the server before the form asks it
 			using (Form1 form = new Form1())
 			{
 				ArrayList pics = (ArrayList)typeof(Form1).GetField("pics", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 				Assert.Equal(2, pics.Count);
 				cameraView first = (cameraView)pics[0];
 				cameraView second = (cameraView)pics[1];
-				Assert.Equal(new[] { StandIn.ControlPort + 1, StandIn.ControlPort + 2 }, new[] { first.port, second.port });
+				Assert.Equal(new[] { firstPort, firstPort + 1 }, new[] { first.port, second.port });
 				Assert.True(first.isPrimary);
 				Assert.False(second.isPrimary);
 				Assert.Equal(0, first.cam.MaxGoodFrames);

@@ -60,16 +60,18 @@ namespace MotionCamViewerToy
 
         /// <summary>
         /// Receiver raises its events on a thread-pool thread; the handlers touch the PictureBox and
-        /// the form, so they run on the UI thread once the window exists.
+        /// the form, so they run on the UI thread once the window exists, and one at a time before.
         /// </summary>
         private Receiver.EventHandler OnUiThread(Receiver.EventHandler handler)
         {
             return delegate(ReceiverEventArgs myMEA)
             {
                 if (this.Picture.InvokeRequired) this.Picture.BeginInvoke(handler, myMEA);
-                else handler(myMEA);
+                else lock (handling) handler(myMEA);
             };
         }
+
+        private static readonly object handling = new object();
 
         /// <summary>
         /// Turning recording on opens a new timestamped file; turning it off closes the current

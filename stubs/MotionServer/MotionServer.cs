@@ -17,6 +17,7 @@ namespace MotionServer
 	public class Server
 	{
 		private const string Boundary = "\n--BoundaryString\n";
+		private static readonly object drawing = new object();
 		private static readonly Color[] Colours = { Color.SteelBlue, Color.OliveDrab, Color.Firebrick, Color.DarkOrange, Color.MediumPurple, Color.Teal };
 
 		private readonly int controlPort;
@@ -240,6 +241,8 @@ namespace MotionServer
 		/// </summary>
 		private static byte[] Draw(int camera, int frame, int width, int height)
 		{
+			// libgdiplus draws text on one thread at a time only.
+			lock (drawing)
 			using (Bitmap image = new Bitmap(width, height))
 			using (Graphics g = Graphics.FromImage(image))
 			using (Font font = new Font(FontFamily.GenericSansSerif, 14))
