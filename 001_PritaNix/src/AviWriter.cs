@@ -112,7 +112,7 @@ namespace PritaNix
 			public int bottom;
 		}
 
-		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		[StructLayout(LayoutKind.Sequential)]
 		private struct AVISTREAMINFO
 		{
 			public uint fccType;

@@ -26,7 +26,7 @@ typedef struct
 	uint32_t dwQuality, dwSampleSize;
 	int32_t left, top, right, bottom;
 	uint32_t dwEditCount, dwFormatChangeCount;
-	uint16_t szName[64];
+	char szName[64];
 } AVISTREAMINFO;
 
 typedef struct
