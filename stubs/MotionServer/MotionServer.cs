@@ -24,7 +24,6 @@ namespace MotionServer
 		private readonly string user;
 		private readonly string password;
 		private readonly List<Dictionary<string, string>> cameras = new List<Dictionary<string, string>>();
-		private readonly List<TcpListener> streams = new List<TcpListener>();
 		private readonly int[] frames;
 		private HttpListener control;
 
@@ -71,15 +70,8 @@ namespace MotionServer
 				int n = i + 1;
 				TcpListener listener = new TcpListener(IPAddress.Loopback, int.Parse(cameras[i]["webcam_port"]));
 				listener.Start();
-				streams.Add(listener);
 				Run(delegate { AcceptViewers(n, listener); });
 			}
-		}
-
-		public void Stop()
-		{
-			control.Close();
-			foreach (TcpListener listener in streams) listener.Stop();
 		}
 
 		private static void Run(ThreadStart work)
@@ -100,7 +92,7 @@ namespace MotionServer
 				}
 				catch (Exception)
 				{
-					return; // stopped
+					return; // the listener is closed
 				}
 				string reply;
 				if (user != null && context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(user + ":" + password)))
@@ -189,7 +181,7 @@ namespace MotionServer
 				}
 				catch (Exception)
 				{
-					return; // stopped
+					return; // the listener is closed
 				}
 				Run(delegate { Stream(camera, viewer); });
 			}
@@ -226,7 +218,7 @@ namespace MotionServer
 			}
 			catch (Exception)
 			{
-				// the viewer has gone, or the server stopped
+				// the viewer has gone
 			}
 		}
 
