@@ -29,6 +29,9 @@ namespace Tests
 			settings.UpdateMotionOnValueChange = false;
 			settings.NoiseLevel = 42;
 			settings.Input = 3;
+			settings.SwitchFilter = true;
+			settings.Frequency = 7;
+			settings.ControlLocalhost = true;
 			Assert.Equal("", Camera("2").getSetting("noise_level"));
 
 			settings.SendAllSettings();
@@ -36,6 +39,7 @@ namespace Tests
 			settings.UpdateMotionOnValueChange = true;
 			settings.SendAllSettings();
 			Assert.Equal("42", Camera("2").getSetting("noise_level"));
+			Assert.Equal(new[] { "on", "7", "on" }, new[] { Camera("2").getSetting("switchfilter"), Camera("2").getSetting("frequency"), Camera("2").getSetting("control_localhost") });
 			Assert.Equal("", Camera("2").getSetting("input"));	// not one of the settings it sends
 		}
 
@@ -49,7 +53,10 @@ namespace Tests
 			Assert.Equal(18081, settings.WebcamPort);
 			Assert.True(settings.PPM);
 			Assert.Equal("my camera", settings.TextLeft);
-			Assert.Equal(0, settings.Hue);	// a setting the server does not hold
+			// Settings the server does not answer keep their values.
+			Assert.Equal(127, settings.Hue);
+			Assert.True(settings.NoiseTune);
+			Assert.Equal("on", settings.OutputNormal);
 		}
 
 		[Fact]

@@ -13,6 +13,8 @@ namespace Tests
 			Assert.Equal(2, http.GetDeviceCount());
 			Assert.True(http.changeSettings("31", "webcam_quality"));
 			Assert.Equal("31", http.getSetting("webcam_quality"));
+			Assert.True(http.changeSettings("Front & back #1 100%", "text_right"));
+			Assert.Equal("Front & back #1 100%", http.getSetting("text_right"));
 			Assert.Equal("", http.getSetting("no_such_option"));
 		}
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using PritaNix.Motion;
 using Xunit;
 
@@ -11,6 +13,7 @@ namespace Tests
 		public void DeliversDecodableFramesAndClosesAfterMaxGoodFrames()
 		{
 			Receiver receiver = new Receiver("127.0.0.1", StandIn.ControlPort + 1, 3);
+			System.DateTime created = receiver.LastFrame;
 			List<ReceiverEventArgs> frames = new List<ReceiverEventArgs>();
 			receiver.OnFrameReceived += delegate(ReceiverEventArgs e) { frames.Add(e); };
 			ReceiverEventArgs end = StandIn.RunToEnd(receiver);
@@ -23,6 +26,7 @@ namespace Tests
 			Assert.Equal(StandIn.ControlPort + 1, end.Port);
 			Assert.Equal("", end.Error);
 			Assert.False(receiver.IsConnected);
+			Assert.NotEqual(created, receiver.LastFrame);
 
 			// Save appends each frame to the file.
 			string file = Path.Combine(Path.GetTempPath(), "receiver-frames.jpg");
@@ -38,6 +42,18 @@ namespace Tests
 			ReceiverEventArgs end = StandIn.RunToEnd(new Receiver("127.0.0.1", StandIn.ControlPort + 9));
 			Assert.EndsWith("Connect", end.Error);
 			Assert.Equal("Closed", end.Status);
+		}
+
+		[Fact]
+		public void TheRemoteHostClosingTheConnectionEndsTheCapture()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			listener.BeginAcceptTcpClient(delegate(System.IAsyncResult accepted) { listener.EndAcceptTcpClient(accepted).Close(); }, null);
+			Receiver receiver = new Receiver("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+			Assert.Equal("Connection closed", StandIn.RunToEnd(receiver).Error);
+			Assert.False(receiver.IsConnected);
+			listener.Stop();
 		}
 	}
 }

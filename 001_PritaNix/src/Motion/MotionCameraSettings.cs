@@ -283,8 +283,7 @@ namespace PritaNix.Motion
 		/// </summary>
 		public void LoadSettings()
 		{
-			// A read that fails does not keep the current value: it yields false, 0 or an empty
-			// string, so one bad read overwrites a default such as width 320 with 0.
+			// A read that fails, or that the service does not answer, keeps the current value.
 			output_normal = getOption(output_normal, "output_normal");
 			output_all = getOption(output_all, "output_all");
 			output_motion = getOption(output_motion, "output_motion");
@@ -382,6 +381,7 @@ namespace PritaNix.Motion
 		    setOption(output_all, "output_all");
 			setOption(output_motion, "output_motion");
 			setOption(auto_brightness, "auto_brightness");
+			setOption(switchfilter, "switchfilter");
 			setOption(threshold_tune, "threshold_tune");
 			setOption(noise_tune, "noise_tune");
 			setOption(night_compensate, "night_compensate");
@@ -389,12 +389,15 @@ namespace PritaNix.Motion
 			setOption(locate, "locate");
 			setOption(webcam_motion, "webcam_motion");
 			setOption(text_changes, "text_changes");
+			setOption(control_localhost, "control_localhost");
+			setOption(control_html_output, "control_html_output");
 			setOption(quiet, "quiet");
 			setOption(sql_log_image, "sql_log_image");
 			setOption(sql_log_snapshot, "sql_log_snapshot");
 			setOption(sql_log_mpeg, "sql_log_mpeg");
 			setOption(sql_log_timelapse, "sql_log_timelapse");
 
+			setOption(frequency, "frequency");
 			setOption(rotate , "rotate");
 			setOption(width, "width");
 			setOption(height, "height");
@@ -453,16 +456,16 @@ namespace PritaNix.Motion
 		}
 
 		/// <summary>
-		/// theValue is unused: any exception from the request or parsing returns false instead of
-		/// the current value.
+		/// An empty reply, as from a failed request, or an exception keeps the current value.
 		/// </summary>
 		private bool getOption(bool theValue, string theSetting)
 		{
-			bool ans = false;
+			bool ans = theValue;
 
 			try
 			{
-				ans = isOn(http.getSetting(theSetting));
+				string reply = http.getSetting(theSetting);
+				if(reply.Length > 0) ans = isOn(reply);
 			}
 			catch(Exception)
 			{
@@ -472,11 +475,11 @@ namespace PritaNix.Motion
 		}
 
 		/// <summary>
-		/// A missing or non-numeric reply, or an exception, gives 0.
+		/// A missing or non-numeric reply, or an exception, keeps the current value.
 		/// </summary>
 		private int getOption(int theValue, string theSetting)
 		{
-			int ans = 0;
+			int ans = theValue;
 
 			try
 			{
@@ -490,15 +493,16 @@ namespace PritaNix.Motion
 		}
 
 		/// <summary>
-		/// On failure this returns an empty string, which replaces the stored value.
+		/// An empty reply, as from a failed request, or an exception keeps the current value.
 		/// </summary>
 		private string getOption(string theValue, string theSetting)
 		{
-			string ans = "";
+			string ans = theValue;
 
 			try
 			{
-				ans = http.getSetting(theSetting);
+				string reply = http.getSetting(theSetting);
+				if(reply.Length > 0) ans = reply;
 			}
 			catch(Exception)
 			{

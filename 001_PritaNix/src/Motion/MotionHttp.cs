@@ -118,7 +118,7 @@ namespace PritaNix.Motion
 		/// 
         public bool changeSettings(string theValue, string theSetting)
         {
-                string url = "http://" + host + ":" + port + "/" + camera + "/config/set?" + theSetting + "=" + theValue;
+                string url = "http://" + host + ":" + port + "/" + camera + "/config/set?" + theSetting + "=" + Uri.EscapeDataString(theValue);
 		string httpResult ="";
                 httpResult = getHttpData(url);
                 bool result = false;
@@ -186,10 +186,14 @@ namespace PritaNix.Motion
                         // with no separators.
                         info += content;
                     }
+                    stream.Close();
+                    serverHttpResponse.Close();
                     if (this.OnRequestRespond != null) this.OnRequestRespond(info);
                     }
                     catch (Exception e)
                     {
+                        WebException failed = e as WebException;
+                        if (failed != null && failed.Response != null) failed.Response.Close();
                         if (this.OnRequestError != null) this.OnRequestError(e.Message);
                     }
 

@@ -28,6 +28,7 @@ namespace PritaNix.Motion
             private XmlTextReader reader;
             private StringReader sr;
             private string xml = "";
+            private int fieldDepth = -1;
             public StatsEnumerator(string Xml)
             {
                 xml = Xml;
@@ -118,14 +119,21 @@ namespace PritaNix.Motion
                 }
             }
             /// <summary>
-            /// Skips every node that is not a text node, including whitespace nodes. Returns false
-            /// at the end of the input.
+            /// Skips every node that is not a text node, including whitespace nodes; once a value
+            /// has been found, an element at the depth of the fields with no text, <a/> or <a></a>,
+            /// stops it as an empty value. Returns false at the end of the input.
             /// </summary>
             private bool FindNextTextElement()
             {
                 bool b = reader.Read();
                 while (b && (reader.NodeType != XmlNodeType.Text))
+                {
+                    bool field = reader.NodeType == XmlNodeType.Element && reader.Depth == fieldDepth;
+                    if (field && reader.IsEmptyElement) return true;
                     b = reader.Read();
+                    if (field && reader.NodeType == XmlNodeType.EndElement) return b;
+                }
+                if (b) fieldDepth = reader.Depth - 1;
                 return b;
             }
         }

@@ -169,7 +169,7 @@ namespace PritaNix.Motion
                 bytesRX = socketListener.EndReceive(asyn);
                 _bytesRX += (ulong)bytesRX;
                 // Drops any partly assembled frame so the copy below has room.
-                if (bufferOffset > (MAX_BUFFER_SIZE - 1000))
+                if (bufferOffset > (MAX_BUFFER_SIZE - READ_BUFFER_SIZE))
                 {
                     System.Console.WriteLine("Buffer OverFlow resetting");
                     bufferOffset = 0;
@@ -220,17 +220,18 @@ namespace PritaNix.Motion
                         try
                         {
                             stream = new System.IO.MemoryStream(frameBuffer, 0, frameBuffer.Length, true);
-                            tempbmp = new Bitmap(stream);
+                            // A Bitmap needs its stream while it lives, so a copy outlives the stream.
+                            using (Bitmap decoded = new Bitmap(stream)) tempbmp = new Bitmap(decoded);
                             stream.Close();
                         }
                         catch (Exception er)
                         {
                             // we can't load the image
+                            errsent = true;
+                            errorCount++;
                             if (OnFrameError != null)
                             {
-                                errsent = true;
-                                errorCount++;
-                                OnFrameError(new ReceiverEventArgs(1, tempbmp, er.Message, "Invalid Bitmap",_ipPort));
+                                OnFrameError(new ReceiverEventArgs(1, tempbmp, er.Message, "Invalid Bitmap",_ipPort) { ErrorCount = errorCount });
                             }
                         }
 
@@ -242,6 +243,7 @@ namespace PritaNix.Motion
                             myMEA.framesize = frameBuffer.Length;
                             myMEA.firstframe = _isFirstFrame;
                             myMEA.FrameCount = frameCount;
+                            myMEA.ErrorCount = errorCount;
                             myMEA.TotalBytes = _bytesRX ;
                             TimeSpan ts = DateTime.Now - _connectionOpened;
                             int seconds = (int)ts.TotalSeconds;
@@ -259,8 +261,9 @@ namespace PritaNix.Motion
 
                 }
                 // A limit of 0 means unlimited. Skipped and undecodable frames also count toward
-                // the limit.
-                if (_maxGoodFrames > 0 && frameCount > _maxGoodFrames)
+                // the limit. No bytes means the connection has been closed.
+                if (bytesRX == 0) DoClose("Connection closed");
+                else if (_maxGoodFrames > 0 && frameCount > _maxGoodFrames)
                     Close();
                else WaitForData();
 
@@ -363,6 +366,7 @@ namespace PritaNix.Motion
         public long ErrorCount
         {
             get { return ecount; }
+            set { ecount = value; }
         }
 
 
@@ -411,7 +415,8 @@ namespace PritaNix.Motion
         public Bitmap GetBitmapFromData()
         {
             System.IO.MemoryStream stream = new System.IO.MemoryStream(img, 0, img.Length, true);
-            Bitmap tempbmp = new System.Drawing.Bitmap(stream);
+            Bitmap tempbmp;
+            using (Bitmap decoded = new System.Drawing.Bitmap(stream)) tempbmp = new Bitmap(decoded);
             stream.Close();
             return tempbmp;
         }

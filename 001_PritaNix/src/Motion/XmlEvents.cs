@@ -29,6 +29,7 @@ namespace PritaNix.Motion
 		XmlTextReader reader = null;
 		StringReader  sr = null;
 		string xml="";
+		int fieldDepth = -1;
 
 		/// <summary>
 		/// Nothing is opened until the first MoveNext, which calls Reset.
@@ -132,15 +133,21 @@ namespace PritaNix.Motion
 		}
 		
 		/// <summary>
-		/// Skips elements, whitespace and other nodes. Empty elements have no text node, so an
-		/// empty field makes later values shift into the wrong fields.
+		/// Skips elements, whitespace and other nodes. Once a value has been found, an element at
+		/// the depth of the fields with no text, <a/> or <a></a>, stops it as an empty value.
 		/// </summary>
 		private bool FindNextTextElement()
 		{
 			bool ret = reader.Read();
 
 			while(ret && reader.NodeType != XmlNodeType.Text)
+			{
+				bool field = reader.NodeType == XmlNodeType.Element && reader.Depth == fieldDepth;
+				if (field && reader.IsEmptyElement) return true;
 				ret = reader.Read();
+				if (field && reader.NodeType == XmlNodeType.EndElement) return ret;
+			}
+			if (ret) fieldDepth = reader.Depth - 1;
 
 			return ret;
 		}
