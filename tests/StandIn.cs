@@ -11,24 +11,26 @@ namespace Tests
 {
 	/// <summary>
 	/// The stand-in camera server, run as its own process (libgdiplus draws text on one thread at a
-	/// time only): two cameras, streaming on 18081 and 18082; and a second one that asks for a user
-	/// and password.
+	/// time only): two cameras, streaming on 18081 and 18082; one with a single camera, streaming on
+	/// 18071; and one that asks for a user and password.
 	/// </summary>
 	static class StandIn
 	{
 		public static readonly int ControlPort = 18080;	// as App.config says
+		public static readonly int SingleCameraPort = 18070;	// as App.config says, too
 		public static readonly int SecuredPort = 18090;
 		public const int Wait = 20000;					// the longest any test waits for the server, in ms
 
 		static StandIn()
 		{
-			Start(ControlPort, "");
-			Start(SecuredPort, " viewer secret");
+			Start(ControlPort, 2, "");
+			Start(SingleCameraPort, 1, "");
+			Start(SecuredPort, 2, " viewer secret");
 		}
 
-		static void Start(int port, string credentials)
+		static void Start(int port, int cameras, string credentials)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionServer.exe") + " " + port + " 2" + credentials);
+			ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MotionServer.exe") + " " + port + " " + cameras + credentials);
 			start.UseShellExecute = false;
 			start.RedirectStandardOutput = true;
 			Process server = Process.Start(start);

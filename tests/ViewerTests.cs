@@ -17,15 +17,40 @@ namespace Tests
 			using (Form1 form = new Form1())
 			{
 				ArrayList pics = (ArrayList)typeof(Form1).GetField("pics", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-				Assert.Equal(2, pics.Count);
+				Assert.Equal(3, pics.Count);
 				cameraView first = (cameraView)pics[0];
 				cameraView second = (cameraView)pics[1];
-				Assert.Equal(new[] { firstPort, firstPort + 1 }, new[] { first.port, second.port });
+				Assert.Equal(new[] { firstPort, firstPort + 1, StandIn.SingleCameraPort + 1 }, new[] { first.port, second.port, ((cameraView)pics[2]).port });
 				Assert.True(first.isPrimary);
 				Assert.False(second.isPrimary);
 				Assert.Equal(0, first.cam.MaxGoodFrames);
-				Assert.Equal(1, second.cam.MaxGoodFrames);
+				Assert.Equal(60, second.cam.MaxGoodFrames);
 				Assert.True(form.Controls.Contains(first.Picture));
+				foreach (cameraView view in pics) view.cam.Close();
+			}
+		}
+
+		[Fact]
+		public void ClickingAThumbnailMakesItAStreamingPrimaryBesideTheOthers()
+		{
+			StandIn.Http(StandIn.ControlPort, "", "", "");	// starts the servers before the form asks them
+			using (Form1 form = new Form1())
+			{
+				ArrayList pics = (ArrayList)typeof(Form1).GetField("pics", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+				cameraView first = (cameraView)pics[0];
+				cameraView second = (cameraView)pics[1];
+				second.GreyScale = true;
+				// A click on the thumbnail while it still takes its refresh frames.
+				typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(second.Picture, new object[] { System.EventArgs.Empty });
+
+				Assert.True(second.isPrimary);
+				Assert.False(first.isPrimary);
+				Assert.Equal(0, second.cam.MaxGoodFrames);
+				Assert.True(((MenuItem)typeof(Form1).GetField("menuItem_GreyScale", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Checked);
+				// The primary ends where the column of thumbnails begins, with servers of one camera too.
+				Assert.Equal(0, second.Picture.Left);
+				Assert.Equal(first.Picture.Left, second.Picture.Width);
+				Assert.Equal(first.Picture.Left, ((cameraView)pics[2]).Picture.Left);
 				foreach (cameraView view in pics) view.cam.Close();
 			}
 		}

@@ -538,8 +538,8 @@ namespace MotionCamViewerToy
 				
 				PritaNix.Motion.MotionHttp sta=new PritaNix.Motion.MotionHttp(Host,TcpPort,httpTimeOut,"",authString,tmp);
 				
-				// devCount is overwritten by each section that has a host. drawit later uses the
-				// value from the last such section.
+				// devCount is overwritten by each section that has a host. drawit counts the views
+				// of all sections instead.
 				devCount=sta.GetDeviceCount();
 				if (devCount==0)
 				{
@@ -773,7 +773,7 @@ namespace MotionCamViewerToy
 			 *    Primary Port Connections   
 			 */
 			
-			if (devCount<2)
+			if (pics.Count<2)
 			{
 				myWidth=this.Width; // just one
 			}
@@ -820,11 +820,11 @@ namespace MotionCamViewerToy
 					if (newWindowSelected)
 					{
 						int thePort=((cameraView)Sender).port;
-						// A newly selected camera that is not connected reconnects with no frame
-						// limit, as a primary should.
+						// A newly selected camera streams with no frame limit, as a primary should,
+						// and reconnects if it is not connected.
+						((cameraView)Sender).cam.MaxGoodFrames=0;
 						if (!((cameraView)Sender).cam.IsConnected)
 						{
-							((cameraView)Sender).cam.MaxGoodFrames=0;
 							((cameraView)Sender).cam.Connect();
 						} // if 
 						menuItem_Invert.Checked=((cameraView)Sender).Invert;			

@@ -137,7 +137,8 @@ namespace MotionCamViewerToy
             // Spins until an in-progress WriteFrame finishes; clearing aviStreamOpen first stops
             // any new frame write from starting before the writer is closed.
             while (this._Writing) { }
-            this.aw.Close();
+            if (this.aw != null) this.aw.Close();
+            this.aw = null;
         }
 
         /// <summary>
@@ -231,13 +232,14 @@ namespace MotionCamViewerToy
                     + "_" + myMEA.FrameCount + "_" + this.port.ToString()
                     + "_" + this.ip.Replace(".", "")
                     + ".jpg";
-                    // Any save failure is ignored so a bad write never interrupts display of the
+                    // A save failure is shown as the status and never interrupts display of the
                     // frame.
                     myMEA.Save(outFile);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    this.lastStatus = ex.Message;
                 }
             }
 
@@ -283,6 +285,7 @@ namespace MotionCamViewerToy
 
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             g.DrawString(s, f, brush1, 0, 0, strformat);
+            strformat.Dispose(); f.Dispose(); brush1.Dispose(); g.Dispose();
         }
 
         /// <summary>
