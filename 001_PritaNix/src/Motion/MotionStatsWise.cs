@@ -70,7 +70,7 @@ namespace PritaNix.Motion
                 return b;
             }
             /// <summary>
-            /// Consumes three consecutive text nodes in the order totals, interval, camera. Every
+            /// Consumes three consecutive values in the order totals, interval, camera. Every
             /// read moves the reader forward, so each read of Current returns the next entry. A
             /// value that does not parse becomes int.MinValue.
             /// </summary>

@@ -59,7 +59,7 @@ namespace PritaNix.Motion
 			if(reader == null)
 				Reset();
 				
-			// Stops on the camera text node; Current then reads the other five fields.
+			// Stops on the camera value; Current then reads the other five fields.
 			if(FindNextTextElement())
 				return true;
 			else
@@ -71,7 +71,7 @@ namespace PritaNix.Motion
 		}
 
 		/// <summary>
-		/// Each get reads five more text nodes, so it must be read exactly once per MoveNext. A
+		/// Each get reads five more values, so it must be read exactly once per MoveNext. A
 		/// second read, or none, shifts the fields of every later event.
 		/// </summary>
 		public object Current
