@@ -11,10 +11,7 @@ namespace PritaNix
 		Read = 0x0000,
 		Write = 0x0001,
 		Create = 0x1000,
-		/// <summary>
-		/// The same bits as Create and Write combined: 0x1000 | 0x0001.
-		/// </summary>
-		CreateWrite = 0x1001
+		CreateWrite = Create | Write
 	}
     
 
