@@ -732,14 +732,9 @@ namespace MotionCamViewerToy
 			int theColumn=0;
 			int myWidth=this.Width-defaultWidth;
 			int myTop=0;
-			int maxColumns=0;
 			/*
 			 *    Secondary Port Connections   
 			 */
-			if (pics.Count>0)
-			{
-				maxColumns=(pics.Count/8); 
-			} // if 
 			System.Console.WriteLine(""+this.Width+" "+this.Height);
 			// The usable height leaves out the status bar and 42 more pixels.
 			int maxHeight=this.Height-this.statusBar1.Height-42;
@@ -862,7 +857,6 @@ namespace MotionCamViewerToy
 				{
 					this.Width -=this.Width % defaultWidth;
 				} // if 
-				int mf=this.Width; 
 				// When no view is marked primary, port 0 is passed, and drawit treats every view
 				// as a thumbnail.
 				int primaryI=0;

@@ -281,7 +281,6 @@ namespace MotionCamViewerToy
             Font f = new Font("Arial", 12);
             StringFormat strformat = new StringFormat(StringFormat.GenericTypographic);
             String s = this.ip;
-            SizeF size = g.MeasureString(s, f);
 
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             g.DrawString(s, f, brush1, 0, 0, strformat);

@@ -82,14 +82,13 @@ namespace PritaNix.Motion
              int count = 0;
              int trynum = 1;
              int saveOrgTOvalue = this.timeOut;
-             string thevalue = "";
              // Raise the timeout to at least 10000 ms for this call. A longer configured timeout
              // is kept.
              this.timeOut = 10000;
              if (saveOrgTOvalue > this.timeOut) this.timeOut = saveOrgTOvalue;
 
              string url = "http://" + host + ":" + port + "/";
-             thevalue = getHttpData(url);
+             string thevalue = getHttpData(url);
              // check for the existance of Thread 1..n
              string match = "Thread ";
              // Stops at the first gap, so threads after a missing number are not counted.
@@ -119,8 +118,7 @@ namespace PritaNix.Motion
         public bool changeSettings(string theValue, string theSetting)
         {
                 string url = "http://" + host + ":" + port + "/" + camera + "/config/set?" + theSetting + "=" + Uri.EscapeDataString(theValue);
-		string httpResult ="";
-                httpResult = getHttpData(url);
+                string httpResult = getHttpData(url);
                 bool result = false;
                 // Success means only that the reply contains "Done"; a failed request returns ""
                 // and so gives false.

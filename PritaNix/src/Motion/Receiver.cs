@@ -86,8 +86,7 @@ namespace PritaNix.Motion
             {
                 // Create and connect the socket...
                 socketListener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                IPAddress hostAddress;
-                hostAddress = IPAddress.Parse(_ipAddress);
+                IPAddress hostAddress = IPAddress.Parse(_ipAddress);
                 IPEndPoint serverAddress = new IPEndPoint(hostAddress, _ipPort);
                socketListener.Connect(serverAddress);
                 _isClosing = false;
@@ -165,8 +164,7 @@ namespace PritaNix.Motion
             this._connected = true;
             try
             {
-                int bytesRX = 0;
-                bytesRX = socketListener.EndReceive(asyn);
+                int bytesRX = socketListener.EndReceive(asyn);
                 _bytesRX += (ulong)bytesRX;
                 // Drops any partly assembled frame so the copy below has room.
                 if (bufferOffset > (MAX_BUFFER_SIZE - READ_BUFFER_SIZE))

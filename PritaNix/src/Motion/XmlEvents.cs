@@ -20,7 +20,7 @@ namespace PritaNix.Motion
 
 		public IEnumerator GetEnumerator()
 		{
-			return( (IEnumerator)(new GroupEnumerator(Xml)));
+			return new GroupEnumerator(Xml);
 		}
 	}
 
