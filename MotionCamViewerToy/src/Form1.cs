@@ -859,15 +859,15 @@ namespace MotionCamViewerToy
 				} // if 
 				// When no view is marked primary, port 0 is passed, and drawit treats every view
 				// as a thumbnail.
-				int primaryI=0;
+				int primaryPort=0;
 				for (int i=0;i<pics.Count;i++)
 				{
 					if (((cameraView)pics[i]).isPrimary)
 					{
-						primaryI=((cameraView)pics[i]).port;
+						primaryPort=((cameraView)pics[i]).port;
 					} // if 
 				} // for i			
-				drawit(primaryI);
+				drawit(primaryPort);
 
 			} // try 
 			catch (Exception ex)
