@@ -483,7 +483,7 @@ namespace MotionCamViewerToy
 			string AviCompression="mpeg4";
 			
 			string authString="";
-			string tmp;
+			string authPassword;
 			string h="Host";
 			string auth="AuthenticationName";
 			string authp="AuthenticationPassword";
@@ -510,7 +510,7 @@ namespace MotionCamViewerToy
 			TcpPort=getIntFromConfig(port,8081);
 			Host=getStringFromConfig(h,"");
 			authString=getStringFromConfig(auth,"");
-			tmp=getStringFromConfig(authp,"");
+			authPassword=getStringFromConfig(authp,"");
 			
 			AviFPS=(uint) getIntFromConfig(avi_fps,15);//15 frames/second
 			AviHeight=getIntFromConfig(avi_height,240);// 320x240
@@ -536,11 +536,11 @@ namespace MotionCamViewerToy
 			if (Host.Length>0)
 			{
 				
-				PritaNix.Motion.MotionHttp sta=new PritaNix.Motion.MotionHttp(Host,TcpPort,httpTimeOut,"",authString,tmp);
+				PritaNix.Motion.MotionHttp http=new PritaNix.Motion.MotionHttp(Host,TcpPort,httpTimeOut,"",authString,authPassword);
 				
 				// devCount is overwritten by each section that has a host. drawit counts the views
 				// of all sections instead.
-				devCount=sta.GetDeviceCount();
+				devCount=http.GetDeviceCount();
 				if (devCount==0)
 				{
 					errors+="Sorry, I cannot find any devices to connect to on  "+Host+":"+TcpPort+"\n";
@@ -565,8 +565,8 @@ namespace MotionCamViewerToy
 					try
 					{
 						// Cameras on the server are numbered from 1, while the loop counts from 0.
-						sta.camera=""+(i+1);
-						string webcam_port=sta.getSetting("webcam_port");
+						http.camera=""+(i+1);
+						string webcam_port=http.getSetting("webcam_port");
 
 						// A webcam_port that is not numeric throws here. The catch then skips that
 						// camera without advancing myTop, so the next thumbnail takes its slot.

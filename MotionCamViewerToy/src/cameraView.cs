@@ -18,7 +18,7 @@ namespace MotionCamViewerToy
         private bool saveAsAvi = false;
         public PictureBox Picture = new PictureBox();
         public bool isPrimary = false;
-        public delegate void ValueChangedEventHandler(Object Sender, bool someval);
+        public delegate void ValueChangedEventHandler(Object Sender, bool windowClick);
         public event ValueChangedEventHandler ValueChanged;
         public int port = 0;
         public DateTime _lastRefresh = DateTime.Now;
